@@ -257,8 +257,8 @@ namespace BrareVia
             try
             {
                 //http://localhost:9443/api/illHandleThis/243/1/1
-                var callId = call.CallId.Substring(0, 1);
-                var resId = call.CallId.Substring(1);
+                var callId = call.CallId;
+                var resId = call.ResId;
 
                 var test = await DataService.GetDataFromService("http://" + parent.login.masterAddress + "/api/illHandleThis/" + resId + "/" + callId + "/" + GlobalClass.staffId).ConfigureAwait(false);
                 JContainer results = test;
