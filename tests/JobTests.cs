@@ -186,6 +186,33 @@ public class JobTests : IClassFixture<Master>
     }
 
     [Fact]
+    public void ShowsHandledResetAndLocationDetails()
+    {
+        master.Edit(data => data["callResidents"] = "Patients");
+        master.EditCall("7", call => call["silenced"] = "2026-12-10 11:05:00");
+        using var device = Device.LoggedIn();
+        var screen = device.Do("select lstCalls 2");
+        foreach (var line in new[]
+        {
+            "label lblCallDetails_Resident_Label: Patient:", "label lblCallDetails_Handled_Label: Handled:",
+            "label lblCallDetails_Handled: 12/10/2026 8:21 AM", "label lblCallDetails_HandledBy: Sam Carter",
+            "label lblCallDetails_ToneSilenced_Duration: Duraction 30 seconds", "label lblCallDetails_ResetTime: 12/10/2026 8:32 AM",
+            "label lblCallDetails_ResetTime_Duration: Duraction 12 minutes", "label lblCallDetails_Notes_Label: Patient Notes:",
+        })
+            Assert.Contains(line + "\n", screen);
+        Assert.DoesNotContain("cmdIllHandleThis", screen);
+        Assert.DoesNotContain("imgCallDetails", screen);
+        Assert.DoesNotContain("FloorPlan", screen);
+
+        device.Do("back");
+        screen = device.Do("select lstCalls 3");
+        Assert.Contains("label lblCallDetails_Location_Label: Wireless Location:\nlabel lblCallDetails_Location: Main Office, Bathroom\n", screen);
+        Assert.Contains("label lblCallDetails_ToneSilenced_Duration: Duraction 2 hours\n", screen);
+        Assert.DoesNotContain("ResetTime", screen);
+        Assert.DoesNotContain("Handled", screen);
+    }
+
+    [Fact]
     public void PlacesAPhoneCall()
     {
         using var device = Device.LoggedIn();
