@@ -146,7 +146,7 @@ public class Phone
             }
             else if (Volatile.Read(ref Host.Busy) > 0)
                 quiet = DateTime.Now;
-            else if (DateTime.Now - quiet > TimeSpan.FromMilliseconds(300))
+            else if (DateTime.Now - quiet > TimeSpan.FromMilliseconds(500))
                 break;
         }
         return Screen();
