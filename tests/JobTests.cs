@@ -281,6 +281,7 @@ public class JobTests : IClassFixture<Master>
         phone.Launch();
         phone.Do("type txtLoginCode 1234");
         phone.Do("tap cmdLogin");
+        Device.WaitFor(() => Application.Current.Properties["tokenType"] as string == "Android");
         ((App)Application.Current).login.SendiOSDeviceToken("ios token");
         phone.Do("show");
         Assert.Contains(master.Data["tokens"]!.AsArray(), t => t!["type"]!.ToString() == "iOS" && t["token"]!.ToString() == "ios token");
