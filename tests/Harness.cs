@@ -24,7 +24,9 @@ public sealed class Master : IDisposable
 
     public JsonObject Data => JsonNode.Parse(File.ReadAllText(DataPath))!.AsObject();
 
-    public JsonNode Call(string id) => Data["calls"]!.AsArray().First(c => c!["id"]!.ToString() == id)!;
+    public JsonNode Call(string id) => Call(Data, id);
+
+    static JsonNode Call(JsonObject data, string id) => data["calls"]!.AsArray().First(c => c!["id"]!.ToString() == id)!;
 
     public void Edit(Action<JsonObject> change)
     {
@@ -33,8 +35,7 @@ public sealed class Master : IDisposable
         File.WriteAllText(DataPath, data.ToJsonString());
     }
 
-    public void EditCall(string id, Action<JsonNode> change) =>
-        Edit(data => change(data["calls"]!.AsArray().First(c => c!["id"]!.ToString() == id)!));
+    public void EditCall(string id, Action<JsonNode> change) => Edit(data => change(Call(data, id)));
 
     public void Dispose()
     {

@@ -106,6 +106,7 @@ public static class Master
         var now = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
         JsonNode? Staff(string id) => data["staff"]!.AsArray().FirstOrDefault(s => s!["id"]!.ToString() == id);
         JsonNode? Call(string id) => Calls(data).FirstOrDefault(c => (c["callType"]!.GetValue<int>() == 1 ? "i" : "s") + c["id"] == id);
+        JsonNode[] OtherTokens(string? token) => data["tokens"]!.AsArray().Where(t => t!["token"]!.ToString() != token).Select(t => t!.DeepClone()).ToArray();
         switch (path[1])
         {
             case "staffLogin":
@@ -156,13 +157,12 @@ public static class Master
                 if (query["instId"] != data["installationId"]!.ToString())
                     return Reply("ERROR", "Unknown installation");
                 var token = query["gcmId"] ?? query["token"];
-                data["tokens"] = new JsonArray(data["tokens"]!.AsArray().Where(t => t!["token"]!.ToString() != token).Select(t => t!.DeepClone())
+                data["tokens"] = new JsonArray(OtherTokens(token)
                     .Append(new JsonObject { ["type"] = path[1] == "setIOSToken.php" ? "iOS" : "Android", ["token"] = token, ["instId"] = query["instId"], ["staffId"] = query["staffId"] })
                     .ToArray());
                 return Reply("OK", "");
             case "logoutDo.php":
-                var removed = query["removeGcmId"] ?? query["removeToken"];
-                data["tokens"] = new JsonArray(data["tokens"]!.AsArray().Where(t => t!["token"]!.ToString() != removed).Select(t => t!.DeepClone()).ToArray());
+                data["tokens"] = new JsonArray(OtherTokens(query["removeGcmId"] ?? query["removeToken"]));
                 return Reply("OK", "");
         }
         return Reply("ERROR", "Unknown request");
