@@ -11,11 +11,16 @@ namespace BrareVia.Tests;
 public sealed class Master : IDisposable
 {
     public readonly string DataPath = Path.GetTempFileName();
-    readonly Process process;
+    Process process = null!;
 
     public Master()
     {
         Reset();
+        Start();
+    }
+
+    public void Start()
+    {
         process = Device.Run("BrareViaMaster.dll", "BRAREVIA_MASTER_DATA", DataPath);
         process.StandardOutput.ReadLine();
     }
@@ -33,6 +38,20 @@ public sealed class Master : IDisposable
         var data = Data;
         change(data);
         File.WriteAllText(DataPath, data.ToJsonString());
+    }
+
+    // What the device shows when the Master is down: it is stopped for the event and started again.
+    public string WhileDown(Func<string> action)
+    {
+        Dispose();
+        try
+        {
+            return action();
+        }
+        finally
+        {
+            Start();
+        }
     }
 
     public void EditCall(string id, Action<JsonNode> change) => Edit(data => change(Call(data, id)));

@@ -115,6 +115,10 @@ public class JobTests : IClassFixture<Master>
         Assert.DoesNotContain("imgToneOff", device.Do("tap imgToneOff"));
         Assert.NotEqual("", master.Call("101")["silenced"]!.ToString());
         Assert.DoesNotContain("imgToneOff", device.Do("pull lstCalls"));
+
+        master.Reset();
+        device.Do("pull lstCalls");
+        Assert.Contains("image imgToneOff: toneOff", master.WhileDown(() => device.Do("tap imgToneOff")));
     }
 
     [Fact]
@@ -226,6 +230,10 @@ public class JobTests : IClassFixture<Master>
     {
         using var device = Device.LoggedIn();
         device.Do("select lstCalls 1");
+        var failed = master.WhileDown(() => device.Do("tap cmdIllHandleThis"));
+        Assert.Contains("alert: BrareVia: ", failed);
+        Assert.Contains("button cmdIllHandleThis: I'll Handle This", failed);
+        Assert.DoesNotContain("lblCallDetails_HandledBy", failed);
         var screen = device.Do("tap cmdIllHandleThis");
         Assert.DoesNotContain("cmdIllHandleThis", screen);
         Assert.Contains("label lblCallDetails_HandledBy: Pat Sample", screen);

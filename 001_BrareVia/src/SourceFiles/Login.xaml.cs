@@ -122,7 +122,7 @@ namespace BrareVia
 
                 string url = "http://" + masterAddress + "/api/staffLogin/" + staffCode;
 
-                JContainer results = await DataService.GetDataFromService(url).ConfigureAwait(false);                    
+                JContainer results = await DataService.GetDataFromService(url).ConfigureAwait(true);                    
 
                 Device.BeginInvokeOnMainThread(() =>
                 {
@@ -180,7 +180,7 @@ namespace BrareVia
                 string url = GlobalClass.brareViaDomain + "/api/setIOSToken.php?token=" + encToken + "&instId=" + GlobalClass.instId + "&staffId=" + GlobalClass.staffId;
 
 
-                JContainer results = await DataService.GetDataFromService(url).ConfigureAwait(false);
+                JContainer results = await DataService.GetDataFromService(url).ConfigureAwait(true);
 
                 if (results["status"].ToString() == "OK")
                 {
@@ -235,7 +235,7 @@ namespace BrareVia
             try
             {
                 string url = "http://" + masterAddress + "/api/logEvent/" + logType + "/" + data + "/" + callId;
-                JContainer results = await DataService.GetDataFromService(url).ConfigureAwait(false);
+                JContainer results = await DataService.GetDataFromService(url).ConfigureAwait(true);
 
                 if (results["status"].ToString() == "OK")
                 {
@@ -292,7 +292,7 @@ namespace BrareVia
                     url = url + "?removeGcmId=" + token;
                 }
 
-                JContainer results = await DataService.GetDataFromService(url).ConfigureAwait(false);
+                JContainer results = await DataService.GetDataFromService(url).ConfigureAwait(true);
 
                 if (results["status"].ToString() == "OK")
                 {
@@ -333,7 +333,7 @@ namespace BrareVia
                 receiver.MessageReceived += (sender, args) =>
                 {
                     string strData = System.Text.Encoding.UTF8.GetString(args.ByteData, 0, args.ByteData.Length);
-                    HandleData(strData, args.RemoteAddress);
+                    Device.BeginInvokeOnMainThread(() => HandleData(strData, args.RemoteAddress));
                 };
 
                 await receiver.JoinMulticastGroupAsync(GlobalClass.multicastAddress, GlobalClass.multicastDataPort);

@@ -37,14 +37,14 @@ namespace BrareVia.Droid
             });
 
             // Login - Get Current Calls
-            MessagingCenter.Unsubscribe<Login>(this, "GetCurrentCalls");
+            MessagingCenter.Unsubscribe<MyFirebaseMessagingService>(this, "GetCurrentCalls");
             MessagingCenter.Subscribe<MyFirebaseMessagingService>(this, "GetCurrentCalls", (sender) =>
            {
                _app.login.GetCurrentCalls();
            });
 
             // Main - Clear Android Notifications
-            MessagingCenter.Unsubscribe<Login>(this, "ClearAndroidNotifications");
+            MessagingCenter.Unsubscribe<MainPage>(this, "ClearAndroidNotifications");
             MessagingCenter.Subscribe<MainPage>(this, "ClearAndroidNotifications", (sender) =>
             {
                 ClearAndroidNotifications();

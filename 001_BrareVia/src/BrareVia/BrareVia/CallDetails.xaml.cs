@@ -260,7 +260,7 @@ namespace BrareVia
                 var callId = call.CallId;
                 var resId = call.ResId;
 
-                var test = await DataService.GetDataFromService("http://" + parent.login.masterAddress + "/api/illHandleThis/" + resId + "/" + callId + "/" + GlobalClass.staffId).ConfigureAwait(false);
+                var test = await DataService.GetDataFromService("http://" + parent.login.masterAddress + "/api/illHandleThis/" + resId + "/" + callId + "/" + GlobalClass.staffId).ConfigureAwait(true);
                 JContainer results = test;
 
                 Device.BeginInvokeOnMainThread(() =>
@@ -274,6 +274,12 @@ namespace BrareVia
             catch (Exception e)
             {
                 GlobalClass.DebugData("IllHandleThis - Error:" + e.Message);
+
+                cmdIllHandleThis.IsVisible = true;
+                lblCallDetails_Handled_Label.IsVisible = false;
+                lblCallDetails_Handled.IsVisible = false;
+                lblCallDetails_HandledBy.IsVisible = false;
+                DisplayAlert("BrareVia", e.Message, "OK");
             } finally {
 
                 IsBusy = false;

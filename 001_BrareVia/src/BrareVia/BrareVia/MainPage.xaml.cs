@@ -160,7 +160,7 @@ namespace BrareVia
 
             try
             {
-                JContainer results = await DataService.GetDataFromService("http://" + login.masterAddress + "/api/toneOff/" + GlobalClass.staffId).ConfigureAwait(false);
+                JContainer results = await DataService.GetDataFromService("http://" + login.masterAddress + "/api/toneOff/" + GlobalClass.staffId).ConfigureAwait(true);
 
                 if (results["status"].ToString() != "OK")
                 {
@@ -173,6 +173,7 @@ namespace BrareVia
             catch (Exception ex)
             {
                 GlobalClass.DebugData("ToneOffT - Error:" + ex.Message);
+                imgToneOff.IsVisible = true;
             }
             
             IsBusy = false;
@@ -197,7 +198,7 @@ namespace BrareVia
 
             try
             {
-                JContainer results = await DataService.GetDataFromService("http://" + login.masterAddress + "/api/currentCalls").ConfigureAwait(false);
+                JContainer results = await DataService.GetDataFromService("http://" + login.masterAddress + "/api/currentCalls").ConfigureAwait(true);
                 
                 Device.BeginInvokeOnMainThread(() =>
                 {
@@ -372,7 +373,7 @@ namespace BrareVia
 
             try
             {
-                JContainer results = await DataService.GetDataFromService("http://" + login.masterAddress + "/api/alerts").ConfigureAwait(false);
+                JContainer results = await DataService.GetDataFromService("http://" + login.masterAddress + "/api/alerts").ConfigureAwait(true);
 
                 alerts.Clear();
                 foreach (var result in results)
@@ -591,7 +592,7 @@ namespace BrareVia
             bool success = false;
             try
             {
-                JContainer results = await DataService.GetDataFromService("http://" + login.masterAddress + "/api/closeCall/" + callId + "/" + GlobalClass.staffId).ConfigureAwait(false);
+                JContainer results = await DataService.GetDataFromService("http://" + login.masterAddress + "/api/closeCall/" + callId + "/" + GlobalClass.staffId).ConfigureAwait(true);
                 
                 if (results["status"].ToString() == "OK")
                 {
