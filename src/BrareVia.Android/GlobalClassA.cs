@@ -25,7 +25,7 @@ namespace BrareVia.Droid
                 if (GlobalClass.instId != "")
                 {
                     // Get the response
-                    JToken joResponse = (JToken)await DataService.GetDataFromService(GlobalClass.brareViaDomain + "/api/setAndroidRegId.php?gcmId=" + token + "&instId="
+                    JToken joResponse = await DataService.GetDataFromService(GlobalClass.brareViaDomain + "/api/setAndroidRegId.php?gcmId=" + token + "&instId="
                         + GlobalClass.instId + "&staffId=" + GlobalClass.staffId).ConfigureAwait(false);
                     string status = joResponse["status"].ToString();
                     if (status == "OK")

@@ -21,8 +21,7 @@ namespace BrareVia.Droid
                 lock (this)
                 {
                     // Get the Instance ID
-                    String gcmToken = "";
-                    gcmToken = FirebaseInstanceId.Instance.Token;
+                    String gcmToken = FirebaseInstanceId.Instance.Token;
                     GlobalClass.DebugData("RegistrationIntentService - Firebase Registration Token: " + gcmToken);
                     // Send token to server
                     GlobalClassA.SendRegistrationToServer(gcmToken);

@@ -200,17 +200,17 @@ namespace BrareVia
         {
             try
             {
-                double imgHeight = imgCallDetails_FloorPlan.Bounds.Size.Width;
-                double imgWeight = imgCallDetails_FloorPlan.Bounds.Size.Height;
+                double imgWidth = imgCallDetails_FloorPlan.Bounds.Size.Width;
+                double imgHeight = imgCallDetails_FloorPlan.Bounds.Size.Height;
 
-                double imgMarkerHeight = imgMarker.Bounds.Size.Width;
-                double imgMarkerWeight = imgMarker.Bounds.Size.Height;
+                double imgMarkerWidth = imgMarker.Bounds.Size.Width;
+                double imgMarkerHeight = imgMarker.Bounds.Size.Height;
 
-                double moveX = xPercent * imgHeight;
-                double moveY = yPercent * imgWeight;
+                double moveX = xPercent * imgWidth;
+                double moveY = yPercent * imgHeight;
 
-                moveX = moveX - (imgMarkerHeight / 2);
-                moveY = moveY - imgMarkerWeight;
+                moveX = moveX - (imgMarkerWidth / 2);
+                moveY = moveY - imgMarkerHeight;
 
                 imgMarker.TranslationX = moveX;
                 imgMarker.TranslationY = moveY;
@@ -243,9 +243,8 @@ namespace BrareVia
             lblCallDetails_Handled.IsVisible = true;
             lblCallDetails_HandledBy.IsVisible = true;
 
-            var nurseName = GlobalClass.staffName;
             lblCallDetails_Handled.Text = DateTime.Now.ToString("M/d/yyyy H:mm:ss");
-            lblCallDetails_HandledBy.Text = nurseName;    // Handled by staff logged in
+            lblCallDetails_HandledBy.Text = GlobalClass.staffName;    // Handled by staff logged in
 
             IllHandleThis();
         }
@@ -260,8 +259,7 @@ namespace BrareVia
                 var callId = call.CallId;
                 var resId = call.ResId;
 
-                var test = await DataService.GetDataFromService("http://" + parent.login.masterAddress + "/api/illHandleThis/" + resId + "/" + callId + "/" + GlobalClass.staffId).ConfigureAwait(true);
-                JContainer results = test;
+                JContainer results = await DataService.GetDataFromService("http://" + parent.login.masterAddress + "/api/illHandleThis/" + resId + "/" + callId + "/" + GlobalClass.staffId).ConfigureAwait(true);
 
                 Device.BeginInvokeOnMainThread(() =>
                 {

@@ -368,8 +368,6 @@ namespace BrareVia
                     commandData = strData.Substring(5);
                 }
 
-                string[] bData = commandData.Split(GlobalClass.sepChar);
-
                 if (commandCode == "MAST")
                 {
                     MasterDataReceived(commandData, remoteAddress);

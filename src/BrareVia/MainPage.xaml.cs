@@ -541,7 +541,7 @@ namespace BrareVia
             }
         }
 
-        int FindDeviceInList(CallViewModel call, Boolean STR)
+        int FindDeviceInList(CallViewModel call, Boolean inBuilding)
         {
             int index = -1;
             Boolean found = false;
@@ -550,7 +550,7 @@ namespace BrareVia
                 foreach (CallViewModel checkCall in calls)
                 {
                     index++;
-                    if (STR == true)
+                    if (inBuilding == true)
                     {
                         if ((checkCall.addr1 == call.addr1) && 
                             (checkCall.addr2 == call.addr2) && 

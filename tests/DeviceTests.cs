@@ -4,12 +4,12 @@ using Xunit;
 
 namespace BrareVia.Tests;
 
-// One test a job, through MainActivity on the device stand-in and the Master stand-in.
-public class JobTests : IClassFixture<Master>
+// The app's features, through MainActivity on the device stand-in and the Master stand-in.
+public class DeviceTests : IClassFixture<Master>
 {
     readonly Master master;
 
-    public JobTests(Master master)
+    public DeviceTests(Master master)
     {
         this.master = master;
         master.Reset();
